@@ -988,7 +988,7 @@ namespace SZ_alerts
         {
             string char_s = null;
             string letter_low_s = null, letter_high_s = null;
-            letter_low_s = "абвгдежзийклмнопрстуфхцчшщьыъэюяё№";
+            letter_low_s = "абвгдежзийклмнопрстуфхцчшщъыьэюяё№";
             letter_high_s = "АБВГДЕЖЗИЙКЛМНОПРСТУФХЦЧШЩЪЫЬЭЮЯЁ";
             if (code_uc == 184)
             {
@@ -1039,7 +1039,7 @@ namespace SZ_alerts
         {
             byte code_uc;
             string letter_low_s = null, letter_high_s = null;
-            letter_low_s = "абвгдежзийклмнопрстуфхцчшщьыъэюяё";
+            letter_low_s = "абвгдежзийклмнопрстуфхцчшщъыьэюяё";
             letter_high_s = "АБВГДЕЖЗИЙКЛМНОПРСТУФХЦЧШЩЪЫЬЭЮЯЁ";
             // 0x451, 0x401 and 0x2116 are the Unicode values of ё, Ё and №. They are checked
             // before the table lookups.
@@ -1414,10 +1414,11 @@ namespace SZ_alerts
                     else
                     {
                         // At the end of the scan, an interval still equal to bsu_search_time means
-                        // the scan restarts from address 0 at a 100 ms interval. Any other
-                        // interval means a reply changed it. In that case the found address is
-                        // kept, and timeout_cnt is pushed past the limit so the abort branch below
-                        // ends the operation on this same tick.
+                        // the fast pass found nothing: the scan restarts from address 0 at a 100 ms
+                        // interval. Any other interval means the slower pass found nothing either
+                        // (a reply ends the scan in RCVElapsedF). In that case the old address is
+                        // restored, and timeout_cnt is pushed past the limit so the abort branch
+                        // below ends the operation on this same tick.
                         if (TRX_tmr.Interval == bsu_search_time)
                         {
                             timeout_cnt = 0;
@@ -1684,6 +1685,8 @@ namespace SZ_alerts
                         }
                         // Reset so that a new operation starts its own count.
                         timeout_cnt = 0;
+                        // A detector operation that timed out leaves the next operation with the BSU.
+                        bsu_on_b = true;
                         // A firmware write or a threshold exchange that times out sends the user
                         // back to the download form. Any other timeout only reports that the unit
                         // did not answer.
@@ -1963,7 +1966,6 @@ namespace SZ_alerts
             if (start_rd_b == true)
             {
                 start_rd_b = false;
-                rd_alert_b = false;
                 get_bit0_b = false;
                 rd_byte2_b = false;
             }
@@ -1973,7 +1975,6 @@ namespace SZ_alerts
                 {
                     start_wr_b = false;
                     wr_byte2_b = false;
-                    wr_alert_b = false;
                 }
                 else
                 {
@@ -1981,7 +1982,6 @@ namespace SZ_alerts
                     {
                         start_log_rd_b = false;
                         rd_cnt_b = false;
-                        rd_log_b = false;
                         // The log read position restarts from 0, so the next log read begins anew.
                         log_cur_uc = 0;
                     }
