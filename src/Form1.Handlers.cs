@@ -492,7 +492,7 @@ namespace SZ_alerts
                 {
                     set_bit0_b = true;
                     alert_s_i = 0;
-                    alerts_s = System.Convert.ToString(alert_tab.Rows[alert_n_i].Cells[2].Value).PadRight(alert_s_max_i).Remove(alert_s_max_i);
+                    alerts_s = System.Convert.ToString(alert_tab.Rows[alert_n_i].Cells[2].Value).PadRight(alert_s_max_i).Substring(0, alert_s_max_i);
                     ee_addr = (uint)data_adr_s[alert_n_i];
                 }
                 else

@@ -25,7 +25,23 @@ sealed class Bench : IDisposable
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "szbench-" + Guid.NewGuid().ToString("N"));
     public Form1 Form;
     readonly List<Process> procs = new List<Process>();
-    readonly Thread ui;
+    static readonly Control host = Host();
+
+    /// <summary>
+    /// All forms of the run live on this one STA thread and its message loop: Mono's Windows
+    /// Forms loses messages when a loop on another thread outlives its form.
+    /// </summary>
+    static Control Host()
+    {
+        Control control = null;
+        ManualResetEvent ready = new ManualResetEvent(false);
+        Thread ui = new Thread(() => { control = new Control(); control.Handle.ToString(); ready.Set(); Application.Run(); });
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.IsBackground = true;
+        ui.Start();
+        ready.WaitOne();
+        return control;
+    }
 
     public Bench(string config = null, bool line = false, bool device = false, Action<string> files = null, string device_args = "")
     {
@@ -48,11 +64,8 @@ sealed class Bench : IDisposable
             p.StandardOutput.ReadLine();
         }
         ManualResetEvent shown = new ManualResetEvent(false);
-        ui = new Thread(() => { Form = new Form1(); Form.Shown += (s, e) => shown.Set(); Application.Run(Form); });
-        ui.SetApartmentState(ApartmentState.STA);
-        ui.IsBackground = true;
-        ui.Start();
-        shown.WaitOne(30000);
+        host.Invoke((Action)(() => { Form = new Form1(); Form.Shown += (s, e) => shown.Set(); Form.Show(); }));
+        shown.WaitOne(30000); L("shown");
         if (line || device) Do(() => Get<System.IO.Ports.SerialPort>("serialPort1").PortName = Dir + "/tty");
     }
 
@@ -66,6 +79,7 @@ sealed class Bench : IDisposable
         return p;
     }
 
+    static Stopwatch sw = Stopwatch.StartNew(); public static void L(string m) { Console.Error.WriteLine(sw.ElapsedMilliseconds + " " + m); }
     public T Do<T>(Func<T> f) { return Form.IsHandleCreated ? (T)Form.Invoke(f) : f(); }
     public void Do(Action a) { Form.Invoke(a); }
     /// <summary>For what may open a modal dialog: runs on the form's thread, not waited for.</summary>
@@ -97,6 +111,7 @@ sealed class Bench : IDisposable
     /// <summary>The text of the next message box, which is answered with answer; null if none comes.</summary>
     public string MessageText(DialogResult answer = DialogResult.OK, int ms = 20000)
     {
+        L("msg wait");
         string text = null;
         WaitFor(() =>
         {
@@ -109,7 +124,7 @@ sealed class Bench : IDisposable
                 }
             return false;
         }, ms);
-        return text;
+        L("msg " + text); return text;
     }
 
     /// <summary>The open dialog with this caption, or null.</summary>
@@ -127,7 +142,7 @@ sealed class Bench : IDisposable
     /// <summary>Opens the port with "Соединить", as a user does.</summary>
     public void Connect()
     {
-        Click("connect_btn");
+        L("connect"); Click("connect_btn");
         Assert.True(WaitFor(() => Get<System.IO.Ports.SerialPort>("serialPort1").IsOpen));
     }
 
@@ -140,9 +155,15 @@ sealed class Bench : IDisposable
                 Do(() => { foreach (Form f in Application.OpenForms) if (f.Modal && f.Visible) f.DialogResult = DialogResult.Cancel; });
                 Thread.Sleep(100);
             }
-            Post(() => Form.Close());
+            L("closing");
+            // A Close that reaches the form while a modal loop unwinds may be lost: it is sent again.
+            for (int i = 0; i < 40 && !Form.IsDisposed; i++)
+            {
+                try { Post(() => Form.Close()); } catch (InvalidOperationException) { }
+                for (int j = 0; j < 10 && !Form.IsDisposed; j++) Thread.Sleep(50);
+            }
         }
-        ui.Join(20000);
+        L("closed");
     }
 
     public void Dispose()

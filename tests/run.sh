@@ -6,4 +6,4 @@ top=$(cd "$(dirname "$0")/.." && pwd)
 gcc -shared -fPIC -O2 -o "$top/stubs/ptyshim.so" "$top/stubs/ptyshim.c" -ldl
 dotnet build "$top/tests/SZ_alerts.Tests.csproj" -nologo -v q
 cd "$top/tests/bin/Debug/net48"
-LD_PRELOAD="$top/stubs/ptyshim.so" MONO_IOMAP=all mono xunit.console.exe SZ_alerts.Tests.dll -noappdomain "$@"
+LD_PRELOAD="$top/stubs/ptyshim.so" MONO_IOMAP=all mono xunit.console.exe SZ_alerts.Tests.dll -noappdomain -verbose "$@"
