@@ -777,6 +777,14 @@ namespace SZ_alerts
                 printFont = new Font(FontFamily.GenericMonospace, 10);
                 printPreviewDialog1.Document = printDocument1;
                 printPreviewDialog1.ShowDialog();
+                // Mono's preview has no working print button and keeps its own controller on the
+                // document: the print dialog after it prints through the standard one.
+                printDialog1.Document = printDocument1;
+                if (printDialog1.ShowDialog() == DialogResult.OK)
+                {
+                    printDocument1.PrintController = new StandardPrintController();
+                    printDocument1.Print();
+                }
                 streamToPrint.Close();
             }
             else
@@ -790,13 +798,22 @@ namespace SZ_alerts
         /// </summary>
         private void printDocument1_PrintPage(object sender, PrintPageEventArgs e)
         {
-            float lines_f = e.MarginBounds.Height / printFont.GetHeight(e.Graphics);
+            float unit_f = 1;
+            float lines_f;
             string line_s = null;
             int line_i = 0;
+            if (printDocument1.PrintController is StandardPrintController)
+            {
+                // Printing draws in points (1/72 inch) from the 1/100-inch margins: Mono's print
+                // surface takes display units for points. The preview keeps display units.
+                e.Graphics.PageUnit = GraphicsUnit.Point;
+                unit_f = 0.72F;
+            }
+            lines_f = e.MarginBounds.Height * unit_f / printFont.GetHeight(e.Graphics);
             while ((line_i < (int)lines_f) && ((line_s = streamToPrint.ReadLine()) != null))
             {
-                e.Graphics.DrawString(line_s, printFont, Brushes.Black, e.MarginBounds.Left,
-                                      e.MarginBounds.Top + line_i * printFont.GetHeight(e.Graphics), new StringFormat());
+                e.Graphics.DrawString(line_s, printFont, Brushes.Black, e.MarginBounds.Left * unit_f,
+                                      e.MarginBounds.Top * unit_f + line_i * printFont.GetHeight(e.Graphics), new StringFormat());
                 line_i++;
             }
             e.HasMorePages = streamToPrint.Peek() >= 0;

@@ -152,7 +152,7 @@ sealed class Bench : IDisposable
         {
             for (int i = 0; i < 20 && Do(() => Application.OpenForms.Cast<Form>().Any(f => f.Modal && f.Visible)); i++)
             {
-                Do(() => { foreach (Form f in Application.OpenForms) if (f.Modal && f.Visible) f.DialogResult = DialogResult.Cancel; });
+                Do(() => { foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) if (f.Modal && f.Visible) f.DialogResult = DialogResult.Cancel; });
                 Thread.Sleep(100);
             }
             L("closing");
