@@ -37,7 +37,8 @@ namespace SZ_alerts
         /// <summary>
         /// The detector service dialog, built once and kept with its hex_tab. Its boxes show the
         /// values saved in config.cit. With load_first_b false the remembered hex file is loaded
-        /// first. A dialog already shown is not shown again.
+        /// first. The dialog stays open while its operations run, so the call at their end only
+        /// refreshes it: a dialog already shown is not shown again.
         /// </summary>
         private void DownloadForm()
         {
@@ -81,22 +82,25 @@ namespace SZ_alerts
                 }
                 hex_open_dlg = new OpenFileDialog();
                 hex_open_dlg.Filter = "Файлы прошивки (.hex)|*.hex";
+                // Disposed with the main form.
+                components.Add(download_form);
+                components.Add(hex_open_dlg);
+            }
+            ee_sys_box.Text = ee_sys_adr_uc.ToString();
+            ee_net_box.Text = ee_net_adr_uc.ToString();
+            porog1_box.Text = porog1_s;
+            porog2_box.Text = porog2_s;
+            filtr_box.Text = filtr_s;
+            if (load_first_b == false)
+            {
+                if (File.Exists(Path.Combine(hex_file_dir, hex_file_name)) == true)
+                {
+                    hexLoadF(Path.Combine(hex_file_dir, hex_file_name));
+                }
+                load_first_b = true;
             }
             if (download_form.Visible == false)
             {
-                ee_sys_box.Text = ee_sys_adr_uc.ToString();
-                ee_net_box.Text = ee_net_adr_uc.ToString();
-                porog1_box.Text = porog1_s;
-                porog2_box.Text = porog2_s;
-                filtr_box.Text = filtr_s;
-                if (load_first_b == false)
-                {
-                    if (File.Exists(Path.Combine(hex_file_dir, hex_file_name)) == true)
-                    {
-                        hexLoadF(Path.Combine(hex_file_dir, hex_file_name));
-                    }
-                    load_first_b = true;
-                }
                 download_form.ShowDialog(this);
             }
         }
@@ -324,14 +328,13 @@ namespace SZ_alerts
 
         /// <summary>
         /// Detector operations talk to the detector directly, without telemetry: bsu_on_b is
-        /// cleared, so ActionStop shows the dialog again at the end.
+        /// cleared, so ActionStop refreshes the dialog at the end.
         /// </summary>
         private void detectorSendF(int len_i)
         {
             bsu_on_b = false;
             data_ee_wr = frameF(ee_net_adr_uc, len_i);
             writeDataToPortF(data_ee_wr);
-            download_form.Close();
         }
     }
 }
