@@ -8,7 +8,8 @@ set -u
 top=$(cd "$(dirname "$0")/.." && pwd)
 mkdir -p "$top/stubs/data"
 pids=()
-trap 'kill "${pids[@]}" 2>/dev/null' EXIT
+cups_up=$(lpstat -r >/dev/null 2>&1 && echo yes)
+trap 'kill "${pids[@]}" 2>/dev/null; [ -n "$cups_up" ] || pkill -x cupsd' EXIT
 
 bash "$top/stubs/printer.sh"
 

@@ -65,7 +65,7 @@ sealed class Bench : IDisposable
         }
         ManualResetEvent shown = new ManualResetEvent(false);
         host.Invoke((Action)(() => { Form = new Form1(); Form.Shown += (s, e) => shown.Set(); Form.Show(); }));
-        shown.WaitOne(30000); L("shown");
+        shown.WaitOne(30000);
         if (line || device) Do(() => Get<System.IO.Ports.SerialPort>("serialPort1").PortName = Dir + "/tty");
     }
 
@@ -79,7 +79,6 @@ sealed class Bench : IDisposable
         return p;
     }
 
-    static Stopwatch sw = Stopwatch.StartNew(); public static void L(string m) { Console.Error.WriteLine(sw.ElapsedMilliseconds + " " + m); }
     public T Do<T>(Func<T> f) { return Form.IsHandleCreated ? (T)Form.Invoke(f) : f(); }
     public void Do(Action a) { Form.Invoke(a); }
     /// <summary>For what may open a modal dialog: runs on the form's thread, not waited for.</summary>
@@ -111,7 +110,6 @@ sealed class Bench : IDisposable
     /// <summary>The text of the next message box, which is answered with answer; null if none comes.</summary>
     public string MessageText(DialogResult answer = DialogResult.OK, int ms = 20000)
     {
-        L("msg wait");
         string text = null;
         WaitFor(() =>
         {
@@ -124,7 +122,7 @@ sealed class Bench : IDisposable
                 }
             return false;
         }, ms);
-        L("msg " + text); return text;
+        return text;
     }
 
     /// <summary>The open dialog with this caption, or null.</summary>
@@ -139,10 +137,17 @@ sealed class Bench : IDisposable
         return found;
     }
 
+    /// <summary>A byte of a stand-in's image file; 0 while the file is being rewritten.</summary>
+    public byte Stored(string file, int address)
+    {
+        byte[] image = File.ReadAllBytes(Path.Combine(Dir, file));
+        return image.Length > address ? image[address] : (byte)0;
+    }
+
     /// <summary>Opens the port with "Соединить", as a user does.</summary>
     public void Connect()
     {
-        L("connect"); Click("connect_btn");
+        Click("connect_btn");
         Assert.True(WaitFor(() => Get<System.IO.Ports.SerialPort>("serialPort1").IsOpen));
     }
 
@@ -155,7 +160,6 @@ sealed class Bench : IDisposable
                 Do(() => { foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) if (f.Modal && f.Visible) f.DialogResult = DialogResult.Cancel; });
                 Thread.Sleep(100);
             }
-            L("closing");
             // A Close that reaches the form while a modal loop unwinds may be lost: it is sent again.
             for (int i = 0; i < 40 && !Form.IsDisposed; i++)
             {
@@ -163,7 +167,6 @@ sealed class Bench : IDisposable
                 for (int j = 0; j < 10 && !Form.IsDisposed; j++) Thread.Sleep(50);
             }
         }
-        L("closed");
     }
 
     public void Dispose()

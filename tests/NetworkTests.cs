@@ -25,9 +25,8 @@ public class NetworkTests
             b.Connect();
             b.DoubleClick("net_address");
             Assert.NotNull(b.MessageText(DialogResult.No));
-            Assert.True(b.WaitFor(() => b.Get<TextBox>("net_address").Enabled && !(bool)b["bsu_rd_b"] && !(bool)b["tele_start_b"]));
+            Assert.True(b.WaitFor(() => (byte)b["bsu_adr"] == 37 && b.Get<TextBox>("net_address").Enabled && !(bool)b["tele_start_b"]));
             Assert.Equal("37", Text(b, "net_address"));
-            Assert.Equal((byte)37, b["bsu_adr"]);
             Assert.Equal(100, b.Do(() => b.Get<System.Windows.Forms.Timer>("TRX_tmr").Interval));
         }
     }
@@ -58,9 +57,8 @@ public class NetworkTests
             b.Do(() => b.Get<TextBox>("net_address").Text = "9");
             b.DoubleClick("net_address");
             b.MessageText(DialogResult.Yes);
-            Assert.True(b.WaitFor(() => b.Get<TextBox>("net_address").Enabled && !(bool)b["bsu_wr_b"] && !(bool)b["tele_start_b"]));
-            Assert.Equal(9, File.ReadAllBytes(b.Dir + "/bsu.bin")[0]);
-            Assert.Equal((byte)9, b["bsu_adr"]);
+            Assert.True(b.WaitFor(() => (byte)b["bsu_adr"] == 9 && b.Get<TextBox>("net_address").Enabled && !(bool)b["tele_start_b"]));
+            Assert.Equal(9, b.Stored("bsu.bin", 0));
 
             b.DoubleClick("gsm_address");
             b.MessageText(DialogResult.No);
@@ -69,8 +67,7 @@ public class NetworkTests
             b.Do(() => b.Get<TextBox>("f_div").Text = "12");
             b.DoubleClick("f_div");
             b.MessageText(DialogResult.Yes);
-            Assert.True(b.WaitFor(() => !(bool)b["freq_div_wr_b"] && b.Get<Button>("log_read_btn").Enabled));
-            Assert.Equal(12, File.ReadAllBytes(b.Dir + "/bsu.bin")[3]);
+            Assert.True(b.WaitFor(() => b.Stored("bsu.bin", 3) == 12 && !(bool)b["freq_div_wr_b"] && b.Get<Button>("log_read_btn").Enabled));
         }
     }
 

@@ -97,7 +97,7 @@ public class ServiceTests
             Form dialog = OpenDialog(b);
             b.Do(() => b.Get<TextBox>("porog1_box").Text = "17");
             Press(b, dialog, "Записать", 0);
-            Assert.True(b.WaitFor(() => File.ReadAllBytes(b.Dir + "/det.bin")[0] == 17 && dialog.Visible));
+            Assert.True(b.WaitFor(() => b.Stored("det.bin", 0) == 17 && dialog.Visible));
             Press(b, dialog, "Читать", 1);
             Assert.True(b.WaitFor(() => b.Get<TextBox>("porog2_box").Text == "44" && dialog.Visible && !(bool)b["porog2_rd_b"]));
             Press(b, dialog, "Читать", 2);
