@@ -69,7 +69,7 @@ namespace SZ_alerts
                 }
                 download_form.Controls.Add(hex_tab);
                 downloadButtonF("Открыть файл", 6, 252, null, new EventHandler(hex_open_btn_Click));
-                downloadButtonF("Прошить сигнализатор", 150, 252, null, new EventHandler(hex_wr_btn_Click));
+                downloadButtonF("Прошить сигнализатор", 190, 252, null, new EventHandler(hex_wr_btn_Click));
                 ee_sys_box = downloadBoxF("Система:", 0, 290);
                 ee_net_box = downloadBoxF("Адрес:", 0, 320);
                 porog1_box = downloadBoxF("Порог 1:", 280, 290);
@@ -111,7 +111,7 @@ namespace SZ_alerts
             button.Text = text_s;
             button.Tag = tag;
             button.Location = new System.Drawing.Point(x_i, y_i);
-            button.Size = new System.Drawing.Size(x_i < 400 ? 140 : 72, 26);
+            button.Size = new System.Drawing.Size(x_i < 400 ? 180 : 72, 26);
             button.Click += click;
             download_form.Controls.Add(button);
         }
