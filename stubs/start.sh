@@ -8,7 +8,7 @@ set -u
 top=$(cd "$(dirname "$0")/.." && pwd)
 mkdir -p "$top/stubs/data"
 pids=()
-cups_up=$(lpstat -r >/dev/null 2>&1 && echo yes)
+cups_up=$(lpstat -r 2>/dev/null | grep -q "is running" && echo yes)
 trap 'kill "${pids[@]}" 2>/dev/null; [ -n "$cups_up" ] || pkill -x cupsd' EXIT
 
 bash "$top/stubs/printer.sh"
