@@ -1880,7 +1880,7 @@ namespace SZ_alerts
 
         /// <summary>
         /// Writes one line ending in CR LF. rewrite_b true truncates the file. False appends at the
-        /// position reached by reading at most 4096 bytes.
+        /// end of the file.
         /// </summary>
         private void writeStrDataF(string new_file_path, string new_file_dir, string data_s, bool rewrite_b)
         {
@@ -1895,12 +1895,11 @@ namespace SZ_alerts
             else
             {
                 long fs_pos_l = 0;
-                // The position after this read is the file length when the file is no longer than
-                // the buffer.
+                // Appending starts at the file's length, whatever the size of the read below.
                 fs = config_i.OpenRead();
                 byte[] buf = new byte[4096];
                 fs.Read(buf, 0, buf.Length);
-                fs_pos_l = fs.Position;
+                fs_pos_l = fs.Length;
                 if (fs != null) { fs.Close(); }
                 fs = config_i.OpenWrite();
                 fs.Position += fs_pos_l;
@@ -1921,7 +1920,7 @@ namespace SZ_alerts
         }
 
         /// <summary>
-        /// UTF-8 variant for log files. Appending uses a 640000-byte read to find the end. GetBytes
+        /// UTF-8 variant for log files. Appending writes at the file's length. GetBytes
         /// does not emit the byte-order mark, even though the encoding is created with it.
         /// </summary>
         private void writeUTFStrDataF(string new_file_dir, string data_s, bool rewrite_b)
@@ -1939,7 +1938,7 @@ namespace SZ_alerts
                 fs = config_i.OpenRead();
                 byte[] buf = new byte[640000];
                 fs.Read(buf, 0, buf.Length);
-                fs_pos_l = fs.Position;
+                fs_pos_l = fs.Length;
                 if (fs != null) { fs.Close(); }
                 fs = config_i.OpenWrite();
                 fs.Position += fs_pos_l;

@@ -87,13 +87,15 @@ public class LogTests
                 doc.PrintPage += (s, e) => runs[runs.Count - 1]++;
             });
             b.Click("log_print_btn");
-            Assert.True(b.WaitFor(() => runs.Count == 1 && b.Get<PrintPreviewDialog>("printPreviewDialog1").Visible));
+            Assert.True(b.WaitFor(() => runs.Count >= 1 && b.Get<PrintPreviewDialog>("printPreviewDialog1").Visible));
             b.Do(() => b.Get<PrintPreviewDialog>("printPreviewDialog1").DialogResult = DialogResult.Cancel);
             Form print = null;
-            Assert.True(b.WaitFor(() => (print = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal)) != null));
+            Assert.True(b.WaitFor(() => (print = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal && !(f is PrintPreviewDialog))) != null));
+            // Mono's preview may lay its pages out more than once; the print is the run after those.
+            int preview_runs = b.Do(() => runs.Count);
             b.Do(() => print.DialogResult = DialogResult.OK);
-            Assert.True(b.WaitFor(() => runs.Count == 2 && b.Get<Button>("log_print_btn").Enabled && !print.Visible));
-            Assert.Equal(new[] { 2, 2 }, runs);
+            Assert.True(b.WaitFor(() => runs.Count == preview_runs + 1 && b.Get<Button>("log_print_btn").Enabled && !print.Visible));
+            Assert.All(runs, pages => Assert.Equal(2, pages));
         }
     }
 }
